@@ -94,7 +94,7 @@ namespace RelayPlayer.Models
         ///   "239.0.0.1:1234"            → "239.0.0.1"
         ///   "fd00::1"                   → "fd00::1"        (more than one colon is left as is)
         /// </summary>
-        private static string CleanHost(string raw)
+        internal static string CleanHost(string raw)
         {
             // A null address is treated as empty and gives an empty host.
             var h = (raw ?? "").Trim();
@@ -144,5 +144,19 @@ namespace RelayPlayer.Models
             IconPath = IconPath,
             IsAudioOnly = IsAudioOnly,
         };
+    }
+
+    /// <summary>
+    /// The edit window's kind combo lists these in this order, so the default is UDP multicast.
+    /// Stored in JSON by name, e.g. "Kind": "Rtp".
+    /// </summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public enum StreamKind
+    {
+        UdpMulticast,
+        UdpUnicast,
+        Rtp,
+        Hls,
+        CustomUrl,
     }
 }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RelayPlayer
+{
+    public partial class App : Application
+    {
+    }
+}
