@@ -22,7 +22,7 @@ namespace RelayPlayer.Views
         {
             InitializeComponent();
 
-            _channel = channel;
+            _channel = channel.Clone();
             _channelsFilePath = channelsFilePath;
 
             NumberBox.Text = channel.Number.ToString();
@@ -254,8 +254,8 @@ namespace RelayPlayer.Views
         private void ClearIconButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             _pendingIconSourcePath = null;
-            // This clears the caller's Channel object directly, before OK or Cancel, so the icon
-            // is gone from it even if the dialog is cancelled.
+            // This clears the window's own copy of the channel, so a Cancel leaves the caller's
+            // icon in place.
             _channel.IconPath = null;
             IconPreview.Source = null;
         }

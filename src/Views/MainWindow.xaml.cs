@@ -62,9 +62,7 @@ namespace RelayPlayer.Views
         {
             if (EditableList is not { } list || ChannelView.SelectedItem is not Channel selected) return;
 
-            // The edit window's Clear button changes the channel it is given even on Cancel, so it
-            // works on a copy.
-            var editor = new ChannelEditWindow(selected.Clone(), AppPaths.LibraryPath) { Owner = this };
+            var editor = new ChannelEditWindow(selected, AppPaths.LibraryPath) { Owner = this };
             if (editor.ShowDialog() != true) return;
 
             list.Channels[list.Channels.IndexOf(selected)] = editor.ResultChannel;
