@@ -118,5 +118,5 @@ public static class ChannelStore
     /// <summary>
     /// The argument is ignored; the result is always AppPaths.IconsFolder.
     /// </summary>
-    public static string GetIconsFolder(string logosFolder) => AppPaths.IconsFolder;
+    public static string GetIconsFolder(string channelsFilePath) => AppPaths.IconsFolder;
 }
