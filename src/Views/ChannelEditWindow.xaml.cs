@@ -97,8 +97,7 @@ namespace RelayPlayer.Views
             // Same early-event guard: handlers can run before every named box is assigned.
             if (AddressBox == null || PortBox == null) return;
 
-            var kind = SelectedKind();
-            var result = AddressNormaliser.Normalise(AddressBox.Text, PortBox.Text, kind);
+            var result = AddressNormaliser.Normalise(AddressBox.Text, PortBox.Text, SelectedKind());
 
             if (result.Address != AddressBox.Text) AddressBox.Text = result.Address;
             if (result.Port != PortBox.Text) PortBox.Text = result.Port;
@@ -124,11 +123,8 @@ namespace RelayPlayer.Views
             // before later named controls exist, so this guard skips that early call.
             if (UrlPreview == null || ValidationText == null) return;
 
-            var channel = BuildChannelFromFields();
-            UrlPreview.Text = channel.Url;
-
-            var check = CheckFields();
-            ShowValidation(check);
+            UrlPreview.Text = BuildChannelFromFields().Url;
+            ShowValidation(CheckFields());
         }
 
         // Validate whichever set of fields is relevant for the current kind.
